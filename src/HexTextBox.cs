@@ -58,11 +58,11 @@ namespace BrareVex {
             get { return this.defaultText; }
         }
         /// <summary>
-        /// Changing the mask does not update MaxLength or the current text. Those still follow the
-        /// mask set in the constructor.
+        /// A new mask also sets MaxLength, as the constructor does, so the user cannot type past it.
+        /// The current text is left as it is; DefaultText replaces it.
         /// </summary>
         public string HexKeyMask {
-            set { this.hexKeyMask = value; }
+            set { this.hexKeyMask = value; this.MaxLength = value.Length; }
             get { return this.hexKeyMask; }
         }
 
@@ -156,6 +156,7 @@ namespace BrareVex {
                 this.SelectionStart = iSelectionStart + 1;
             else
                 this.SelectionStart = iSelectionStart;
+            base.OnTextChanged(e);
         }
 
         /// <summary>
@@ -220,9 +221,11 @@ namespace BrareVex {
             } catch {
                 rejectReason = PasteRejectReasons.Unknown;
             }
-            // Text is assigned whether or not the paste was rejected, which also runs the
+            // Text is assigned only when the paste is accepted, which also runs the
             // OnTextChanged normalisation.
-            this.Text = sb.ToString();
+            TextResult = sb.ToString();
+            if(rejectReason == PasteRejectReasons.Accepted)
+                this.Text = TextResult;
             return new PasteEventArgs(OriginalText, ClipboardText, TextResult, rejectReason);
         }
 
