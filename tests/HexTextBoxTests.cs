@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
-using BrareVex;
 using Xunit;
 
 namespace BrareVex.Tests {
