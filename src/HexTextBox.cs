@@ -72,7 +72,7 @@ namespace BrareVex {
             set { base.Text = value; }
             get { return base.Text; }
         }
-        [DefaultValue(HorizontalAlignment.Right), Category("Appearance")]
+        [DefaultValue(HorizontalAlignment.Center), Category("Appearance")]
         new public HorizontalAlignment TextAlign
         {
             set { base.TextAlign = value; }
@@ -94,7 +94,8 @@ namespace BrareVex {
         /// <summary>
         /// Any hex digit key, including the number row and keypad, selects the one character after
         /// the caret so the typed digit overwrites it instead of being inserted. This keeps the
-        /// text at the mask length.
+        /// text at the mask length. With Ctrl held the key is a shortcut such as Ctrl+C, and the
+        /// selection is left as it is.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e) {
             bool AlphaNumericHex = false;
@@ -104,7 +105,7 @@ namespace BrareVex {
                 AlphaNumericHex = true;
             }
 
-            if(AlphaNumericHex) {
+            if(AlphaNumericHex && !e.Control) {
                 // If the caret sits at the end of the text, the selection is empty and the key
                 // inserts as usual, but MaxLength still caps the total length.
                 this.SelectionLength = 1;
@@ -168,8 +169,9 @@ namespace BrareVex {
         /// the context of the thread that owns the window.
         /// </remarks>
         protected override void WndProc(ref Message m) {
-            // The paste is handled here, before the base window procedure, so a rejected paste
-            // returns without the control ever processing the message.
+            // The paste is handled here, before the base window procedure, and returns without the
+            // control ever processing the message: CheckPasteValid has put an accepted paste in
+            // the text.
             if(m.Msg == WM_PASTE) {
                 PasteEventArgs check = CheckPasteValid();
                 if(check.RejectReason != PasteRejectReasons.Accepted) {
@@ -178,6 +180,7 @@ namespace BrareVex {
                     this.OnPasteRejected(check);
                     return;
                 }
+                return;
             }
 			base.WndProc(ref m);
 		}

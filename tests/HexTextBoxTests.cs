@@ -69,6 +69,12 @@ namespace BrareVex.Tests {
                 Type(box, Keys.A, 'a');
                 Assert.Equal("ab12-0900-7000-0000-0000", box.Text);
                 Assert.Equal(0, rejected);
+
+                // Ctrl+C keeps the selection whole for the copy.
+                box.Select(0, 4);
+                object[] ctrlC = { new KeyEventArgs(Keys.Control | Keys.C) };
+                typeof(TextBox).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, ctrlC);
+                Assert.Equal(4, box.SelectionLength);
             }
         }
 
