@@ -178,7 +178,6 @@ namespace BrareVex {
                     // A zero result tells Windows the message was handled.
                     m.Result = IntPtr.Zero;
                     this.OnPasteRejected(check);
-                    return;
                 }
                 return;
             }
