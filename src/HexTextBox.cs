@@ -255,7 +255,7 @@ namespace BrareVex {
 
         #region Event Classes
         /// <summary>
-        /// Defines the Event Arguments recieved through a KeyDown event that was rejected.
+        /// Defines the Event Arguments received through a KeyDown event that was rejected.
         /// </summary>
         public class KeyRejectedEventArgs : EventArgs {
             private Keys m_Key;
@@ -360,7 +360,7 @@ namespace BrareVex {
         }
         #endregion
         
-        #region heler functions
+        #region Helper functions
         /// <summary>
         /// This function simply tests to determine if the passed character is a hex digit type.
         /// </summary>
